@@ -50,6 +50,16 @@ namespace IPSubnettingLibrary.Tests
         }
 
         [Fact]
+        public void GetNetworkRange_EndsAtLastAddress()
+        {
+            var range = _Segment.getNetworkRange();
+
+            Assert.Equal(255, range.Count);
+            Assert.Equal(IPAddress.Parse("2001:db8::1201"), range[0]);
+            Assert.Equal(IPAddress.Parse("2001:db8::12ff"), range[254]);
+        }
+
+        [Fact]
         public void GetNetworkRangeCount_RunsAcrossAByte()
         {
             IPv6 segment = new IPv6("2001:db8::1:ffff", 112);

@@ -274,7 +274,7 @@ namespace IPSubnettingLibrary
             //Magic Pyramid
 
             //no need to check wether it's in same networksegment cause it can't leave the networksegment without leaving range
-            for (double i = 1; i < _MaxHostes; i++)
+            for (double i = 1; i < _MaxHostes - 1; i++)
             {
                
                 if (ip[15] < 255)
