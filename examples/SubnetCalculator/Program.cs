@@ -36,8 +36,11 @@ namespace SubnetCalculator
                     Console.WriteLine("Broadcast address: " + ipv4.BroadcastAddress);
                     Console.WriteLine("SubnetmaskInt:     " + ipv4.SubnetmaskInt);
                     Console.WriteLine("MaxHostes:         " + ipv4.MaxHostes);
-                    Console.WriteLine("First host:        " + range[0]);
-                    Console.WriteLine("Last host:         " + range[range.Length - 1]);
+                    if (range.Length > 0)
+                    {
+                        Console.WriteLine("First host:        " + range[0]);
+                        Console.WriteLine("Last host:         " + range[range.Length - 1]);
+                    }
                     if (args.Length > 2)
                         Console.WriteLine("Same subnet:       " + ipv4.IsInSameSubnet(args[2], args[1]));
                 }

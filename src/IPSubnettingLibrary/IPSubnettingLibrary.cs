@@ -91,7 +91,7 @@ namespace IPSubnettingLibrary
                 {
                     if (subnetmaskBytes[i] == 255 && !Zero)
                     { }
-                    else if (!Zero)
+                    else if (!Zero && ((subnetmaskBytes[i] ^ 255) & ((subnetmaskBytes[i] ^ 255) + 1)) == 0)
                         Zero = true;
                     else if (subnetmaskBytes[i] == 0 && Zero)
                     { }
@@ -158,7 +158,7 @@ namespace IPSubnettingLibrary
         int getMaxHostes(int SubnetmaskInt)
         {
             int result = (32 - SubnetmaskInt);
-            return ((int)Math.Pow(2, System.Convert.ToDouble(result)) - 2);
+            return Math.Max(0, (int)Math.Pow(2, System.Convert.ToDouble(result)) - 2);
         }
 
         public IPAddress[] getNetworkRange()
@@ -172,7 +172,8 @@ namespace IPSubnettingLibrary
             four++;
 
             IPAddress[] toReturn = new IPAddress[this._MaxHostes];
-            toReturn[0] = System.Net.IPAddress.Parse(System.Convert.ToString(one + "." + two + "." + three + "." + four));
+            if (this._MaxHostes > 0)
+                toReturn[0] = System.Net.IPAddress.Parse(System.Convert.ToString(one + "." + two + "." + three + "." + four));
 
             for (int i = 1; i < this._MaxHostes; i++)
             {

@@ -20,6 +20,7 @@ namespace IPSubnettingLibrary.Tests
         [Theory]
         [InlineData("192.168.1.300", "255.255.255.0")]
         [InlineData("192.168.1.77", "255.0.255.0")]
+        [InlineData("192.168.1.77", "255.241.0.0")]
         [InlineData("2001:db8::1", "255.255.255.0")]
         public void Constructor_RefusesBadInput(string address, string mask)
         {
@@ -41,6 +42,7 @@ namespace IPSubnettingLibrary.Tests
             Assert.Equal(14, range.Length);
             Assert.Equal(IPAddress.Parse("192.168.1.65"), range[0]);
             Assert.Equal(IPAddress.Parse("192.168.1.78"), range[13]);
+            Assert.Empty(new IPv4("10.0.0.1", "255.255.255.255").getNetworkRange());
         }
 
         [Fact]

@@ -57,6 +57,7 @@ namespace IPSubnettingLibrary.Tests
             Assert.Equal(255, range.Count);
             Assert.Equal(IPAddress.Parse("2001:db8::1201"), range[0]);
             Assert.Equal(IPAddress.Parse("2001:db8::12ff"), range[254]);
+            Assert.Throws<InvalidOperationException>(() => new IPv6("2001:db8::1", 64).getNetworkRange());
         }
 
         [Fact]

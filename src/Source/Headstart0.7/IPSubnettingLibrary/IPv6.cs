@@ -265,6 +265,8 @@ namespace IPSubnettingLibrary
 
         public List<IPAddress> getNetworkRange()
         {
+            if (_MaxHostes - 1 > Array.MaxLength)
+                throw new InvalidOperationException("The Network Range has too many Addresses for a List");
 
             byte[] ip = _NetworkAddress.GetAddressBytes();
             ip[15] += 1;
