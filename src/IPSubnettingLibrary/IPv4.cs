@@ -70,8 +70,7 @@ namespace IPSubnettingLibrary
         {
             try
             {
-                IPAddress IP = System.Net.IPAddress.Parse(IPAddress);
-                return IP.GetAddressBytes();
+                return System.Net.IPAddress.Parse(IPAddress).GetAddressBytes();
             }
             catch
             {
@@ -83,8 +82,7 @@ namespace IPSubnettingLibrary
         {
             try
             {
-                IPAddress subnetmask = System.Net.IPAddress.Parse(Subnetmask);
-                byte[] subnetmaskBytes = subnetmask.GetAddressBytes();
+                byte[] subnetmaskBytes = System.Net.IPAddress.Parse(Subnetmask).GetAddressBytes();
                 bool Zero = false;
 
                 for (int i = 0; i < subnetmaskBytes.Length; i++)
@@ -107,25 +105,25 @@ namespace IPSubnettingLibrary
             }
         }
 
-        IPAddress getBroadcastAddress(byte[] _IPAddressBytes, byte[] _SubnetmaskBytes)
+        IPAddress getBroadcastAddress(byte[] IPAddressBytes, byte[] SubnetmaskBytes)
         {
-            byte[] broadcastBytes = new byte[_IPAddressBytes.Length];
+            byte[] broadcastBytes = new byte[IPAddressBytes.Length];
 
             for (int i = 0; i < broadcastBytes.Length; i++)
             {
-                broadcastBytes[i] = (byte)(_IPAddressBytes[i] | (_SubnetmaskBytes[i] ^ 255));
+                broadcastBytes[i] = (byte)(IPAddressBytes[i] | (SubnetmaskBytes[i] ^ 255));
             }
 
             return new IPAddress(broadcastBytes);
         }
 
-        IPAddress getNetworkAddress(byte[] _IPAddressBytes, byte[] _SubnetmaskBytes)
+        IPAddress getNetworkAddress(byte[] IPAddressBytes, byte[] SubnetmaskBytes)
         {
-            byte[] networkBytes = new byte[_IPAddressBytes.Length];
+            byte[] networkBytes = new byte[IPAddressBytes.Length];
 
             for (int i = 0; i < networkBytes.Length; i++)
             {
-                networkBytes[i] = (byte)(_IPAddressBytes[i] & _SubnetmaskBytes[i]);
+                networkBytes[i] = (byte)(IPAddressBytes[i] & SubnetmaskBytes[i]);
             }
 
             return new IPAddress(networkBytes);
@@ -138,17 +136,16 @@ namespace IPSubnettingLibrary
 
         int getSubnetmaskInInt(byte[] SubnetmaskBytes)
         {
-            string TMP = System.Convert.ToString(SubnetmaskBytes[0], 2);
-            TMP += System.Convert.ToString(SubnetmaskBytes[1], 2);
-            TMP += System.Convert.ToString(SubnetmaskBytes[2], 2);
-            TMP += System.Convert.ToString(SubnetmaskBytes[3], 2);
+            string bits = System.Convert.ToString(SubnetmaskBytes[0], 2);
+            bits += System.Convert.ToString(SubnetmaskBytes[1], 2);
+            bits += System.Convert.ToString(SubnetmaskBytes[2], 2);
+            bits += System.Convert.ToString(SubnetmaskBytes[3], 2);
 
-            char[] ToCalculate = TMP.ToCharArray();
-            int toReturn = ToCalculate.Length;
+            int toReturn = bits.Length;
 
-            for (int i = 0; i < ToCalculate.Length; i++)
+            for (int i = 0; i < bits.Length; i++)
             {
-                if (ToCalculate[i] == '0')
+                if (bits[i] == '0')
                     toReturn--;
             }
 
@@ -157,23 +154,22 @@ namespace IPSubnettingLibrary
 
         int getMaxHostes(int SubnetmaskInt)
         {
-            int result = (32 - SubnetmaskInt);
-            return Math.Max(0, (int)Math.Pow(2, System.Convert.ToDouble(result)) - 2);
+            return Math.Max(0, (int)Math.Pow(2, 32 - SubnetmaskInt) - 2);
         }
 
         public IPAddress[] getNetworkRange()
         {
             byte[] networkBytes = this._NetworkAddress.GetAddressBytes();
-            int one = System.Convert.ToInt32(networkBytes[0]);
-            int two = System.Convert.ToInt32(networkBytes[1]);
-            int three = System.Convert.ToInt32(networkBytes[2]);
-            int four = System.Convert.ToInt32(networkBytes[3]);
+            int one = networkBytes[0];
+            int two = networkBytes[1];
+            int three = networkBytes[2];
+            int four = networkBytes[3];
 
             four++;
 
             IPAddress[] toReturn = new IPAddress[this._MaxHostes];
             if (this._MaxHostes > 0)
-                toReturn[0] = System.Net.IPAddress.Parse(System.Convert.ToString(one + "." + two + "." + three + "." + four));
+                toReturn[0] = System.Net.IPAddress.Parse(one + "." + two + "." + three + "." + four);
 
             for (int i = 1; i < this._MaxHostes; i++)
             {
@@ -200,8 +196,7 @@ namespace IPSubnettingLibrary
                 else
                     throw new ArgumentOutOfRangeException();
 
-                string IP = System.Convert.ToString(one + "." + two + "." + three + "." + four);
-                toReturn[i] = System.Net.IPAddress.Parse(IP);
+                toReturn[i] = System.Net.IPAddress.Parse(one + "." + two + "." + three + "." + four);
             }
 
             return toReturn;
@@ -229,18 +224,18 @@ namespace IPSubnettingLibrary
             else
                 throw new ArgumentException();
 
-            int one = System.Convert.ToInt32(firstBytes[0]);
-            int two = System.Convert.ToInt32(firstBytes[1]);
-            int three = System.Convert.ToInt32(firstBytes[2]);
-            int four = System.Convert.ToInt32(firstBytes[3]);
+            int one = firstBytes[0];
+            int two = firstBytes[1];
+            int three = firstBytes[2];
+            int four = firstBytes[3];
 
-            int oneEnd = System.Convert.ToInt32(lastBytes[0]);
-            int twoEnd = System.Convert.ToInt32(lastBytes[1]);
-            int threeEnd = System.Convert.ToInt32(lastBytes[2]);
-            int fourEnd = System.Convert.ToInt32(lastBytes[3]);
+            int oneEnd = lastBytes[0];
+            int twoEnd = lastBytes[1];
+            int threeEnd = lastBytes[2];
+            int fourEnd = lastBytes[3];
 
             List<IPAddress> toReturn = new List<IPAddress>();
-            toReturn.Add(System.Net.IPAddress.Parse(System.Convert.ToString(one + "." + two + "." + three + "." + four)));
+            toReturn.Add(System.Net.IPAddress.Parse(one + "." + two + "." + three + "." + four));
 
             if (!EndIPIsFirst)
             {
@@ -271,22 +266,14 @@ namespace IPSubnettingLibrary
                     else
                         throw new ArgumentOutOfRangeException();
 
-                    string IP = System.Convert.ToString(one + "." + two + "." + three + "." + four);
-                    toReturn.Add(System.Net.IPAddress.Parse(IP));
+                    toReturn.Add(System.Net.IPAddress.Parse(one + "." + two + "." + three + "." + four));
 
                     if (one == oneEnd && two == twoEnd && three == threeEnd && four == fourEnd)
                         Calculate = false;
                 }
             }
 
-            IPAddress[] RedReturn = new IPAddress[toReturn.Count];
-
-            for (int i = 0; i < toReturn.Count; i++)
-            {
-                RedReturn[i] = toReturn[i];
-            }
-
-            return RedReturn;
+            return toReturn.ToArray();
         }
 
         public IPAddress[] getNetworkRange(IPAddress FirstAddress, int Count)
@@ -296,13 +283,13 @@ namespace IPSubnettingLibrary
 
             byte[] firstBytes = FirstAddress.GetAddressBytes();
 
-            int one = System.Convert.ToInt32(firstBytes[0]);
-            int two = System.Convert.ToInt32(firstBytes[1]);
-            int three = System.Convert.ToInt32(firstBytes[2]);
-            int four = System.Convert.ToInt32(firstBytes[3]);
+            int one = firstBytes[0];
+            int two = firstBytes[1];
+            int three = firstBytes[2];
+            int four = firstBytes[3];
 
             IPAddress[] toReturn = new IPAddress[Count];
-            toReturn[0] = System.Net.IPAddress.Parse(System.Convert.ToString(one + "." + two + "." + three + "." + four));
+            toReturn[0] = System.Net.IPAddress.Parse(one + "." + two + "." + three + "." + four);
 
             for (int i = 1; i < Count; i++)
             {
@@ -329,7 +316,7 @@ namespace IPSubnettingLibrary
                 else
                     throw new ArgumentOutOfRangeException();
 
-                string IP = System.Convert.ToString(one + "." + two + "." + three + "." + four);
+                string IP = one + "." + two + "." + three + "." + four;
 
                 if (this.IsInSameSubnet(IP, this._GivenSubnetmask))
                     toReturn[i] = System.Net.IPAddress.Parse(IP);
