@@ -101,8 +101,7 @@ namespace IPSubnettingLibrary
         {
             try
             {
-                System.Net.IPAddress ipaddress = System.Net.IPAddress.Parse(IPAddress);
-                return ipaddress.GetAddressBytes();
+                return System.Net.IPAddress.Parse(IPAddress).GetAddressBytes();
             }
             catch
             {
@@ -153,27 +152,27 @@ namespace IPSubnettingLibrary
             }
         }
 
-        private IPAddress getLastAddress(byte[] _IPAddressBytes, byte[] _ScopeIDBytes)
+        private IPAddress getLastAddress(byte[] IPAddressBytes, byte[] ScopeIDBytes)
         {
-            byte[] ipaddress = new byte[_IPAddressBytes.Length];
+            byte[] ipaddress = new byte[IPAddressBytes.Length];
 
             for (int i = 0; i < ipaddress.Length; i++)
             {
-                ipaddress[i] = (byte)(_IPAddressBytes[i] | _ScopeIDBytes[i] ^ 255); //XOR with 255 cause we need it in the Network Part (255 for all Parts)
+                ipaddress[i] = (byte)(IPAddressBytes[i] | ScopeIDBytes[i] ^ 255); //XOR with 255 cause we need it in the Network Part (255 for all Parts)
             }
 
-            return (new IPAddress(ipaddress));
+            return new IPAddress(ipaddress);
         }
 
-        private IPAddress getNetworkAddress(byte[] _IPAddressBytes, byte[] _ScopeIDBytes)
+        private IPAddress getNetworkAddress(byte[] IPAddressBytes, byte[] ScopeIDBytes)
         {
-            byte[] ipaddress = new byte[_IPAddressBytes.Length];
+            byte[] ipaddress = new byte[IPAddressBytes.Length];
             for (int i = 0; i < ipaddress.Length; i++)
             {
-                ipaddress[i] = (byte)(_IPAddressBytes[i] & _ScopeIDBytes[i]);
+                ipaddress[i] = (byte)(IPAddressBytes[i] & ScopeIDBytes[i]);
             }
 
-            return (new IPAddress(ipaddress));
+            return new IPAddress(ipaddress);
         }
 
         public bool IsInSameNetworkSegment(string IPAddress, int ScopeID)
@@ -183,8 +182,7 @@ namespace IPSubnettingLibrary
 
         private double getMaxHostes(int ScopeID)
         {
-            int rest = 128 - ScopeID;
-            return Math.Pow(2, Convert.ToDouble(rest));
+            return Math.Pow(2, 128 - ScopeID);
         }
 
         private string getAddressByteString(byte[] IPAddressBytes)
